@@ -18,7 +18,7 @@ if (k.ProgramLogin(new object[] { args[2], "" }, out object login, out string er
 Console.WriteLine("Logged in as " + ((object[])login)[0]);
 
 k.EjecutarSQL(new object[] { "DROP TABLE IF EXISTS clientes; CREATE TABLE clientes (id INTEGER, nombre TEXT)" }, out _, out _);
-k.EjecutarSQL(new object[] { "INSERT INTO clientes VALUES (@p1, @p2), (@p3, @p4)", 1, "Ana", 2, "Luis" }, out _, out error);
+k.EjecutarSQL(new object[] { "INSERT INTO clientes VALUES (@p1, @p2), (@p3, @p4)", 1, "Ana", 2, "Luis" }, out _, out _);
 Console.WriteLine("Providers: " + k.AS_GetProviderNames());
 
 IAppServer server = k;

@@ -58,9 +58,9 @@ namespace AppServer
                     while (true)
                     {
                         int record = s.ReadByte();
-                        if (record == 0x00) ReadExact(s, 2);                        // version
+                        if (record == 0x00) Skip(s, 2);                        // version
                         else if (record == 0x01 || record == 0x03) s.ReadByte();    // mode, known encoding
-                        else if (record == 0x02) ReadExact(s, ReadSize(s));         // via
+                        else if (record == 0x02) Skip(s, ReadSize(s));         // via
                         else if (record == 0x0C) s.WriteByte(0x0B);                 // preamble end
                         else if (record == 0x06)                                    // sized envelope
                         {
@@ -91,7 +91,7 @@ namespace AppServer
             }
         }
 
-        static void ReadExact(Stream s, int size)
+        static void Skip(Stream s, int size)
         {
             s.ReadExactly(new byte[size], 0, size);
         }
