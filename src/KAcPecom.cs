@@ -619,8 +619,12 @@ namespace KAcPecomBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Replaces the channel each time it is called. The previous channel is not closed
-            // here.
+            // Replaces the channel each time it is called. The previous channel is aborted, not
+            // closed, since after a failure it may be faulted or its session already gone.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             KactusDiscovery.ServiceWrapper<IKAcPecomWCF> simpleService = new KactusDiscovery.ServiceWrapper<IKAcPecomWCF>(valueA, valueB);
             com = simpleService.Channel;
 

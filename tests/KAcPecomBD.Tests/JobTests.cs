@@ -1,4 +1,5 @@
 using System;
+using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Threading;
 using KAcPecomBD;
@@ -28,10 +29,14 @@ public class JobTests
     [Fact]
     public void LoginCarriesTheUser()
     {
+        int port = AppServer.Program.Start(0);
         KAcPecom k = new KAcPecom();
-        k.Set_Appserver("localhost", Port.ToString());
+        k.Set_Appserver("localhost", port.ToString());
         Assert.Equal(0, k.ProgramLogin(new object[] { "ana", "x" }, out object data, out string error));
         Assert.Equal(new object[] { "ana" }, data);
+        k.Set_Appserver("localhost", port.ToString());
+        Assert.Equal(0, k.ProgramLogin(new object[] { "ana", "x" }, out _, out _));
+        Assert.Single(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
     }
 
     [Fact]
