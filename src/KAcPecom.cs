@@ -15,7 +15,7 @@ namespace KAcPecomBD
     ComVisible(true)]
     public interface IKAcPecom
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -46,8 +46,8 @@ namespace KAcPecomBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// User-facing text used for timeouts and, in some methods, for lost connections. It is
@@ -600,7 +600,7 @@ namespace KAcPecomBD
         {           
             // Rebuild the channel before logging in again: the login has to run on the new
             // channel. It reuses the endpoint values stored by the last Set_Appserver call.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Replays the login data saved by the last ProgramLogin call. Only a result of 1
             // counts as failure here. ProgramLogin turns a communication or timeout failure into a
             // return of 0, so a server that is still down does not throw at this point. The
@@ -612,12 +612,12 @@ namespace KAcPecomBD
         }
 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
             // Stored so InicializaServer can rebuild the same endpoint after a failure.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // Replaces the channel each time it is called. The previous channel is aborted, not
             // closed, since after a failure it may be faulted or its session already gone.
@@ -625,7 +625,7 @@ namespace KAcPecomBD
             {
                 ((IClientChannel)com).Abort();
             }
-            KactusDiscovery.ServiceWrapper<IKAcPecomWCF> simpleService = new KactusDiscovery.ServiceWrapper<IKAcPecomWCF>(valueA, valueB);
+            KactusDiscovery.ServiceWrapper<IKAcPecomWCF> simpleService = new KactusDiscovery.ServiceWrapper<IKAcPecomWCF>(host, port);
             com = simpleService.Channel;
 
         }
