@@ -419,7 +419,7 @@ namespace KAcPecomBD
             }
             catch (FaultException F)
             {
-                throw new System.Runtime.InteropServices.COMException(F.Message);
+                throw new COMException(F.Message);
             }
             catch (CommunicationException Ce)
             {
@@ -502,8 +502,7 @@ namespace KAcPecomBD
             try
             {
                 object[] pDat = (object[])pDataIN;
-                int resultado = com.GenerarRMT(pDat);
-                return resultado;
+                return com.GenerarRMT(pDat);
             }
             catch (FaultException F)
             {
@@ -625,8 +624,7 @@ namespace KAcPecomBD
             {
                 ((IClientChannel)com).Abort();
             }
-            KactusDiscovery.ServiceWrapper<IKAcPecomWCF> simpleService = new KactusDiscovery.ServiceWrapper<IKAcPecomWCF>(host, port);
-            com = simpleService.Channel;
+            com = new ServiceWrapper<IKAcPecomWCF>(host, port).Channel;
 
         }
         private void OnChannelFaulted(object sender, System.EventArgs e)
