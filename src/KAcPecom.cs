@@ -75,7 +75,7 @@ namespace KAcPecomBD
             {
                 throw new COMException(Fe.Message);
             }
-            catch (CommunicationException CE)
+            catch (CommunicationException)
             {
                 // A communication failure gets exactly one reconnect and retry. The retry runs
                 // inside the catch block, so if it fails too, its exception reaches the caller as
@@ -91,7 +91,7 @@ namespace KAcPecomBD
                     return valor;
                 }
             }
-            catch (TimeoutException TE)
+            catch (TimeoutException)
             {
                 // A timeout is handled the same way as a dropped connection here: reconnect, log
                 // in again, retry once.
@@ -151,14 +151,14 @@ namespace KAcPecomBD
             {                
                 throw new COMException(Fe.Message);
             }
-            catch (CommunicationException CE)
+            catch (CommunicationException)
             {
                 InicializaServer();               
                 tempvalor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pa, ref OwnerData);
                 Params = "";
                 return tempvalor;
             }
-            catch (TimeoutException Te)
+            catch (TimeoutException)
             {
                 InicializaServer();                
                 tempvalor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pa, ref OwnerData);
@@ -199,7 +199,7 @@ namespace KAcPecomBD
             {
                 throw new COMException(F.Message);
             }
-            catch (CommunicationException Ce)
+            catch (CommunicationException)
             {
                 // Only communication failures reconnect in this method. A timeout is reported to
                 // the caller using the inactivity message.
@@ -228,7 +228,7 @@ namespace KAcPecomBD
             {
                 throw new COMException(F.Message);
             }
-            catch (CommunicationException Ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();                
@@ -254,7 +254,7 @@ namespace KAcPecomBD
             {
                 throw new COMException(F.Message);
             }
-            catch (CommunicationException Ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);                
@@ -280,7 +280,7 @@ namespace KAcPecomBD
             {
                 throw new COMException(F.Message);
             }
-            catch (CommunicationException Ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);                
@@ -564,7 +564,7 @@ namespace KAcPecomBD
             {
                 throw new COMException(F.Message);
             }
-            catch (CommunicationException Ce)
+            catch (CommunicationException)
             {
                 // EjecutarSQL retries once after a reconnect for both communication failures and
                 // timeouts. The input is cast again because the variables in the try block are out
@@ -576,7 +576,7 @@ namespace KAcPecomBD
                 pDataOUT = pDat2;
                 return resultado;                
             }
-            catch (TimeoutException TE)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object[] pDat = (object[])pDataIN;
