@@ -6,7 +6,7 @@ using KAcPecomBD;
 using Midas;
 using Xunit;
 
-public class JobTests
+public class KAcPecomServerTests
 {
     static readonly int Port = AppServer.Program.Start(0);
     const string Inactivity = "El tiempo de inactividad ha sido superado";
